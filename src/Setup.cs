@@ -155,7 +155,9 @@ public class Setup : MonoBehaviour {
 		scoreText.gameObject.SetActive(true);
 
 		resetOgonek();
-		// Starts the self-rescheduling drop loop; it stops once dead is set.
+		// Starts the self-rescheduling drop loop, dropping a call the last game left pending; it
+		// stops once dead is set.
+		CancelInvoke("drop");
 		Invoke("drop", 0.5f);
 	}
 	public void scoresFunction (){
@@ -176,6 +178,7 @@ public class Setup : MonoBehaviour {
 			audio.clip = walkClip;
 			audio.Play();
 		}
+		CancelInvoke("nextStep");
 		nextStep();
 		
 		target.transform.position = new Vector3(newPosition.x, target.transform.position.y, ogonek.transform.position.z);
@@ -186,9 +189,8 @@ public class Setup : MonoBehaviour {
 			float rand = Random.Range (0f, 100f);
 			int j = 0;
 			int poolSize = spots.Length;
-			// Rounding a value in -0.5 to length-1 picks an index from 0 to length-1; no spot is
-			// ever skipped.
-			int startSpot = Mathf.RoundToInt(Random.Range (-0.5f, spots.Length - 1));
+			// Integer Random.Range excludes the upper bound, so each spot is picked equally often.
+			int startSpot = Random.Range (0, spots.Length);
 			// Shuffling picks a random inactive pool member; the loops below index both pools up
 			// to spots.Length, so each pool needs at least that many entries.
 			RandomizeArray (paczki);

@@ -120,6 +120,9 @@ public class GameTests {
 		Assert.Contains("score 0 | crowns 3 | ogonek x 400 open", run("play"));
 		run("wait 0.55");
 		Assert.Equal(1, shown(setup.paczki) + shown(setup.hazards));
+		fall(setup.hazards, 4);
+		run("wait 0.7", "play", "wait 0.45");
+		Assert.DoesNotContain(setup.paczki.Concat(setup.hazards), d => d.activeSelf && d.transform.position.y > 4);
 	}
 
 	[Fact]

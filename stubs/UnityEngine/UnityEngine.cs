@@ -72,6 +72,7 @@ namespace UnityEngine {
 	public class MonoBehaviour : Component {
 		internal bool started;
 		public void Invoke (string methodName, float time) { Engine.invokes.Add((Time.time + time, this, methodName)); }
+		public void CancelInvoke (string methodName) { Engine.invokes.RemoveAll(i => i.script == this && i.method == methodName); }
 		public static void print (object message) { Console.WriteLine(message); }
 		internal void call (string method, params object[] args) {
 			GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(this, args);
@@ -137,9 +138,6 @@ namespace UnityEngine {
 		public static void InitState (int seed) { generator = new System.Random(seed); }
 		public static float Range (float min, float max) => min + (max - min) * generator.Next(0x1000001) / 0x1000000;
 		public static int Range (int min, int max) => generator.Next(min, max);
-	}
-	public static class Mathf {
-		public static int RoundToInt (float f) => (int)Math.Round(f);
 	}
 	public static class PlayerPrefs {
 		internal static readonly Dictionary<string, int> values = new Dictionary<string, int>();
