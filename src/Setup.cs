@@ -188,7 +188,6 @@ public class Setup : MonoBehaviour {
 		if (!dead) {
 			float rand = Random.Range (0f, 100f);
 			int j = 0;
-			int poolSize = spots.Length;
 			// Integer Random.Range excludes the upper bound, so each spot is picked equally often.
 			int startSpot = Random.Range (0, spots.Length);
 			// Shuffling picks a random inactive pool member; the loops below index both pools up
@@ -198,7 +197,7 @@ public class Setup : MonoBehaviour {
 			if (rand < 50f) {
 				// If every pooled drop is active, nothing spawns this round but the next drop is
 				// still scheduled.
-				for (j = 0; j < poolSize; j ++) {
+				for (j = 0; j < spots.Length; j ++) {
 					if (!paczki [j].activeSelf) {
 						paczki [j].transform.rotation = defaultRot;
 						paczki [j].transform.position = spots [startSpot].transform.position;
@@ -211,7 +210,7 @@ public class Setup : MonoBehaviour {
 					}
 				}
 			} else {
-				for (j = 0; j < poolSize; j ++) {
+				for (j = 0; j < spots.Length; j ++) {
 					if (!hazards [j].activeSelf) {
 						hazards [j].tag = "hazard";
 						hazards [j].transform.rotation = defaultRot;
@@ -375,12 +374,11 @@ public class Setup : MonoBehaviour {
 		}
 
 		int j = 0;
-		int hpDif = hitPoints;
 		for (j = 0; j < crowns.Length; j ++) {
 			crowns[j].SetActive(false);
 		}
 		// Shows one crown per remaining hit point, so crowns needs at least three entries.
-		for (j = 0; j < hpDif; j ++) {
+		for (j = 0; j < hitPoints; j ++) {
 			crowns[j].SetActive(true);
 		}
 	}

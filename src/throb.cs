@@ -25,8 +25,7 @@ public class throb : MonoBehaviour {
 	void Update () {
 		startScale = transform.localScale;
 		if (growing) {
-			Vector3 tmpScale = transform.localScale;
-			if (tmpScale.x >= maxScale.x - buffer) {
+			if (transform.localScale.x >= maxScale.x - buffer) {
 				endScale = minScale;
 				growing = false;
 			}
