@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class ResizeToFill : MonoBehaviour {
-	private ParticleSystem.ShapeModule sM;
+	private ParticleSystem.ShapeModule shape;
 	private float height;
 	private float width;
 
@@ -10,8 +10,8 @@ public class ResizeToFill : MonoBehaviour {
 		// gives 10 by 17.78.
 		height = Camera.main.orthographicSize * 2f;
 		width = height * Screen.width / Screen.height;
-		sM = GetComponent<ParticleSystem>().shape;
-		sM.box = new Vector2(width, 1);
+		shape = GetComponent<ParticleSystem>().shape;
+		shape.box = new Vector2(width, 1);
 	}
 	void Update () {
 	}

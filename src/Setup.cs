@@ -330,8 +330,8 @@ public class Setup : MonoBehaviour {
 	void makeStars(Vector3 objPos) {
 		RandomizeArray(stars);
 		int j = 0;
-		int ranCrumbs = Random.Range(2, 5);
-		for (j = 0; j < ranCrumbs; j ++) {
+		int ranStars = Random.Range(2, 5);
+		for (j = 0; j < ranStars; j ++) {
 			if (!stars [j].activeSelf) {
 				stars [j].transform.position = objPos;
 				stars[j].SetActive(true);

@@ -4,7 +4,7 @@ public class randomFly : MonoBehaviour {
 	float upSpeed;
 	float overSpeed;
 	float lifeMax = 12f;
-	float lifeCount = 0.15f;
+	float lifeStep = 0.15f;
 	float currentLife;
 	float upSlow = 0.007f;
 	float overSlow = 0.005f;
@@ -19,10 +19,10 @@ public class randomFly : MonoBehaviour {
 	}
 	void Update () {
 		if (gameObject.activeSelf) {
-			// lifeCount is added per frame, so 12 / 0.15 gives about 80 frames of flight
+			// lifeStep is added per frame, so 12 / 0.15 gives about 80 frames of flight
 			// regardless of frame time.
 			if (currentLife <= lifeMax) {
-				currentLife += lifeCount;
+				currentLife += lifeStep;
 				// Movement is per frame, not scaled by deltaTime; z is forced to 4.
 				transform.position = new Vector3 (transform.position.x + overSpeed, transform.position.y + upSpeed, 4);
 				transform.Rotate(Vector3.forward * (rotSpeed * Time.deltaTime));
